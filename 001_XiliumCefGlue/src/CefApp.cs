@@ -1,6 +1,5 @@
 namespace Xilium.CefGlue
 {
-    using Xilium.CefGlue.Interop;
 
     /// <summary>
     /// Implement this interface to handle events related to browser process startup.

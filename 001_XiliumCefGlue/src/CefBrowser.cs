@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using WebKit;
 using Foundation;
 using AppKit;
-using ScriptingBridge;
 using ObjCRuntime;
 
 using DomNodeType = WebKit.DomNodeType;

@@ -1,7 +1,5 @@
 namespace Xilium.CefGlue
 {
-    using Xilium.CefGlue.Interop;
-    using Xilium.CefGlue.Platform;
 
     /// <summary>
     /// Implement this interface to provide handler implementations. Methods will be

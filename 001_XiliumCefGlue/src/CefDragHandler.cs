@@ -1,6 +1,5 @@
 namespace Xilium.CefGlue
 {
-    using Xilium.CefGlue.Platform;
 
     /// <summary>
     /// Implement this interface to handle events related to dragging. The methods

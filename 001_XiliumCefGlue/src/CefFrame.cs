@@ -180,7 +180,7 @@ namespace Xilium.CefGlue
                     if (frame.WindowObject != null)
                     {
                         var result = frame.WindowObject.EvaluateWebScript(code);
-                        CefUtility.WriteLineIf(result != null, " Result: " + CefUtility.LeftCondensed(result.ToString(), 255));
+                        CefUtility.WriteLineIf(result != null, " Result: " + CefUtility.LeftCondensed(result?.ToString(), 255));
                     }
                     else
                         CefUtility.WriteLine(" WARN: frame.WindowObject is NULL!");
@@ -197,7 +197,7 @@ namespace Xilium.CefGlue
         /// </summary>
         public bool IsMain => frame.WebView == null ? frame.ParentFrame == null : frame.WebView.MainFrame == frame;
 
-        public bool IsFocused => frame.WebView == null ? IsMain : frame.WebView.SelectedFrame != frame;
+        public bool IsFocused => frame.WebView == null ? IsMain : frame.WebView.SelectedFrame == frame;
 
         public string Name => frame.Name;
 

@@ -61,7 +61,7 @@ namespace Xilium.CefGlue
         {
             CefUtility.WriteLine("CefUrlProtocol.StartLoading(" + Request.Url.AbsoluteString + ")");
             CefSchemeHandlerFactory factory;
-            if (CefRuntime.factories.TryGetValue(Request.Url.Scheme, out factory))
+            if (CefRuntime.factories.TryGetValue(Request.Url.Scheme.ToLowerInvariant(), out factory))
             {
                 // The request is served only if a factory exists, it returns a handler, and
                 // processRequest accepts the request. Otherwise an empty response is sent below.

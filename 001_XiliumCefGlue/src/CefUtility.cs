@@ -117,7 +117,7 @@ namespace Xilium.CefGlue
                 if (i != m.Arguments.Count - 1)
                     sb.Append(", ");
             }
-            sb.Append("] }}");
+            sb.Append("] }");
             return sb.ToString();
         }
 
@@ -304,7 +304,7 @@ namespace Xilium.CefGlue
         // Looks up the request through its selector instead of calling WebDataSource.Request directly.
         internal static NSUrlRequest GetRequestSafe(this WebKit.WebDataSource webDataSource) {
             var requestSel = ObjCRuntime.Selector.GetHandle ("request");
-            var request = ObjCRuntime.Runtime.GetNSObject (Messaging.IntPtr_objc_msgSend(webDataSource.Handle, requestSel));
+            var request = ObjCRuntime.Runtime.GetNSObject (ObjCRuntime.Messaging.IntPtr_objc_msgSend(webDataSource.Handle, requestSel));
             // Returns null when the selector yields something that is not a request.
             return request as NSUrlRequest;
         }

@@ -1,5 +1,4 @@
 using AppKit;
-using CoreFoundation;
 using CoreGraphics;
 using Foundation;
 using ObjCRuntime;

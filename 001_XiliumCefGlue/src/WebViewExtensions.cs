@@ -3,7 +3,6 @@ using Foundation;
 using System;
 using ObjCRuntime;
 using WebKit;
-using CoreFoundation;
 using System.Collections.Generic;
 using CoreGraphics;
 using MacApi;

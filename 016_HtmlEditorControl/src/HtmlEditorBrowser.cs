@@ -638,7 +638,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 				{
 					// No tooltip is shown while the Command modifier is held, because that
 					// modifier turns a click into following the link.
-					if (ModifierKeys != Keys.Command)
+					if (ModifierKeys != Keys.Control)
 					{
 						try
 						{
@@ -685,7 +685,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 				string s8 = args.GetString(4);
 				// A link is followed only with the Command modifier, which matches the hint shown
 				// in the tooltip.
-				if (ModifierKeys == Keys.Command && !string.IsNullOrEmpty(s8))
+				if (ModifierKeys == Keys.Control && !string.IsNullOrEmpty(s8))
 				{
 					Load(s8);
 				}
@@ -959,7 +959,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 
 			return PasteInternal();
 		}
-		else if (kk.Modifiers == Keys.Command && kk.KeyCode == Keys.F)
+		else if (kk.Modifiers == Keys.Control && kk.KeyCode == Keys.F)
 		{
 			if (!ShortcutsEnabled)
 			{
@@ -1009,7 +1009,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		}
 
 		// Italic - use this even when default browser shortcuts are turned off
-		if (kk.Modifiers == Keys.Command && kk.KeyCode == Keys.I)
+		if (kk.Modifiers == Keys.Control && kk.KeyCode == Keys.I)
 		{
 			if (ShortcutsFormattingEnabled)
 			{
@@ -1019,7 +1019,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		}
 
 		// Underline - use this even when default browser shortcuts are turned off
-		if (kk.Modifiers == Keys.Command && kk.KeyCode == Keys.U)
+		if (kk.Modifiers == Keys.Control && kk.KeyCode == Keys.U)
 		{
 			if (ShortcutsFormattingEnabled)
 			{
@@ -1030,7 +1030,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		}
 
 		// Bold - use this even when default browser shortcuts are turned off
-		if (kk.Modifiers == Keys.Command && kk.KeyCode == Keys.B)
+		if (kk.Modifiers == Keys.Control && kk.KeyCode == Keys.B)
 		{
 			if (ShortcutsFormattingEnabled)
 			{
@@ -1112,7 +1112,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		if (ShortcutsEnabled && ShortcutsFormattingEnabled)
 		{
 			// Ctrl + K
-			if (kk.Modifiers == Keys.Command && kk.KeyCode == Keys.K)
+			if (kk.Modifiers == Keys.Control && kk.KeyCode == Keys.K)
 			{
 				InsertLink();
 				return true;
@@ -1126,7 +1126,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 			}
 
 			// Ctrl + M
-			if (kk.Modifiers == Keys.Command && kk.KeyCode == Keys.M)
+			if (kk.Modifiers == Keys.Control && kk.KeyCode == Keys.M)
 			{
 				InsertImageAsLink();
 				return true;
@@ -1157,7 +1157,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 	protected override void OnKeyUp(KeyEventArgs e)
 	{
 		// Ctrl or Shift key released
-		if (e.KeyData == (Keys.Command | Keys.ShiftKey) || e.KeyData == (Keys.Shift | Keys.ControlKey))
+		if (e.KeyData == (Keys.Control | Keys.ShiftKey) || e.KeyData == (Keys.Shift | Keys.ControlKey))
 		{
 			// The direction is switched only when the current input language has right-to-left
 			// text ranges.

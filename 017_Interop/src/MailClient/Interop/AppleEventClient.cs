@@ -1,7 +1,6 @@
 using System.Reflection;
 using AppKit;
 using Foundation;
-using ImageIO;
 
 namespace MailClient.Interop
 {
