@@ -34,7 +34,6 @@ namespace Xilium.CefGlue
     [Flags]
     public enum CefDragOperationsMask : uint
     {
-        None = 0,
     }
 
     [Flags]
@@ -80,38 +79,31 @@ namespace Xilium.CefGlue
     [Flags]
     public enum CefEventFlags : uint
     {
-        None = 0,
     }
 
     public enum CefFileDialogMode
     {
-        Open = 0,
     }
 
     public enum CefFocusSource
     {
-        Navigation = 0,
     }
 
     public enum CefJSDialogType
     {
-        Alert = 0,
     }
 
     public enum CefLogSeverity
     {
-        Default = 0,
         Verbose = 1,
     }
 
     public enum CefMouseButtonType
     {
-        Left = 0,
     }
 
     public enum CefPaintElementType
     {
-        View = 0,
     }
 
     public enum CefReturnValue

@@ -29,7 +29,7 @@ namespace Xilium.CefGlue
             if (window == null)
             {
                 returnValue = null;
-                exception = new CefV8Exception("The frame has no window object");
+                exception = new CefV8Exception();
                 return false;
             }
             returnValue = CefV8Value.FromNSObject(window, window.EvaluateWebScript(code));
@@ -81,12 +81,6 @@ namespace Xilium.CefGlue
 
     public sealed class CefV8Exception
     {
-        internal CefV8Exception(string message)
-        {
-            Message = message;
-        }
-
-        public string Message { get; }
     }
 
     public sealed class CefV8StackTrace

@@ -3,7 +3,6 @@ namespace Xilium.CefGlue
     using System;
     using System.Collections.Generic;
     using Foundation;
-    using ObjCRuntime;
     using WebKit;
 
     /// <summary>
@@ -85,21 +84,6 @@ namespace Xilium.CefGlue
                 CefUtility.WriteLine("JSStub.Invoke(" + function + ") failed: " + ex);
             }
             return null;
-        }
-
-        /// <summary>
-        /// WebKit asks these before exposing the stub: only Invoke is visible, as invoke.
-        /// </summary>
-        [Export("isSelectorExcludedFromWebScript:")]
-        public static bool IsSelectorExcludedFromWebScript(Selector selector)
-        {
-            return selector.Name != InvokeSelector;
-        }
-
-        [Export("webScriptNameForSelector:")]
-        public static string WebScriptNameForSelector(Selector selector)
-        {
-            return selector.Name == InvokeSelector ? "invoke" : null;
         }
     }
 }

@@ -119,7 +119,6 @@ public class HtmlImageProperty
 {
 	public ImageSize SizeType { get; }
 	public Size RealSize { get; }
-	public Size NaturalSize { get; }
 	/// <summary>The largest preset that the natural size reaches.</summary>
 	public ImageSize NaturalSizeType { get; }
 	public string Source { get; }
@@ -129,7 +128,6 @@ public class HtmlImageProperty
 	{
 		SizeType = sizeType;
 		RealSize = realSize;
-		NaturalSize = naturalSize;
 		NaturalSizeType = naturalSizeType;
 		Source = source;
 		AltText = altText;

@@ -247,7 +247,6 @@ namespace AppKit
 
     public enum NSSelectionAffinity : ulong
     {
-        Upstream = 0,
         Downstream = 1,
     }
 
@@ -270,9 +269,7 @@ namespace AppKit
         Copy = 1,
         Link = 2,
         Generic = 4,
-        Private = 8,
         Move = 16,
-        Delete = 32,
     }
 
     /// <summary>

@@ -93,7 +93,6 @@ namespace AppKit
 
     public interface INSPrintPanelAccessorizing
     {
-        NSDictionary[] LocalizedSummaryItems();
         NSSet KeyPathsForValuesAffectingPreview();
     }
 
@@ -134,7 +133,6 @@ namespace AppKit
 
     public enum NSUserInterfaceLayoutOrientation : long
     {
-        Horizontal = 0,
         Vertical = 1,
     }
 
@@ -181,9 +179,9 @@ namespace AppKit
 
     public class NSButton : NSView
     {
-        NSButtonType type;
-
-        public void SetButtonType(NSButtonType aType) => type = aType;
+        public void SetButtonType(NSButtonType aType)
+        {
+        }
 
         public string Title { get; set; }
 

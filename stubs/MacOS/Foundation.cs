@@ -206,17 +206,11 @@ namespace Foundation
 
     public class NSSet : NSObject
     {
-        internal readonly NSObject[] items;
-
-        public NSSet(params NSObject[] objs)
-        {
-            items = objs;
-        }
     }
 
     public class NSSet<T> : NSSet where T : NSObject
     {
-        public NSSet(params T[] objs) : base(objs)
+        public NSSet(params T[] objs)
         {
         }
     }

@@ -50,9 +50,8 @@ namespace WebKit
 
     public class WebFrameTitleEventArgs : EventArgs
     {
-        public WebFrameTitleEventArgs(string title, WebFrame forFrame) { Title = title; ForFrame = forFrame; }
+        public WebFrameTitleEventArgs(string title) { Title = title; }
         public string Title { get; }
-        public WebFrame ForFrame { get; }
     }
 
     public class WebFrameJavaScriptContextEventArgs : EventArgs
@@ -469,7 +468,7 @@ namespace WebKit
             });
             steps.Enqueue(() => {
                 if (frame.DomDocument.Title != null)
-                    ReceivedTitle?.Invoke(this, new WebFrameTitleEventArgs(frame.DomDocument.Title, frame));
+                    ReceivedTitle?.Invoke(this, new WebFrameTitleEventArgs(frame.DomDocument.Title));
                 return true;
             });
             steps.Enqueue(() => {

@@ -10,9 +10,6 @@ namespace WebKit
 {
     public enum DomNodeType : ushort
     {
-        Element = 1,
-        Text = 3,
-        Document = 9,
     }
 
     public class DomNode : NSObject

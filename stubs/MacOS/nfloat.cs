@@ -12,7 +12,6 @@ namespace System
         }
 
         public static implicit operator nfloat(int value) => new nfloat(value);
-        public static implicit operator nfloat(long value) => new nfloat(value);
         public static implicit operator nfloat(float value) => new nfloat(value);
         public static explicit operator nfloat(double value) => new nfloat(value);
         public static implicit operator double(nfloat value) => value.value;

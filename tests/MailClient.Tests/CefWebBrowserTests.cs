@@ -15,7 +15,7 @@ namespace MailClient.Tests
 {
     public class CefWebBrowserTests
     {
-        private static void WaitFor(Func<bool> condition)
+        internal static void WaitFor(Func<bool> condition)
         {
             var end = DateTime.Now.AddSeconds(10);
             while (!condition() && DateTime.Now < end)

@@ -20,6 +20,7 @@ using MailClient.Utils.Text;
 using WebKit;
 using Xilium.CefGlue;
 using Xunit;
+using static MailClient.Tests.CefWebBrowserTests;
 using Conversion = MailClient.HtmlConversion.HtmlConversion;
 
 namespace MailClient.Tests
@@ -34,17 +35,6 @@ namespace MailClient.Tests
             {
                 Changes.Add(e);
             }
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            var end = DateTime.Now.AddSeconds(10);
-            while (!condition() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            Assert.True(condition());
         }
 
         /// <summary>
