@@ -1,7 +1,9 @@
 // Stand-in for the program's macOS P/Invoke helpers. Posix.LibC.exit is the C library's own exit; the
-// message sends into the Objective-C runtime do nothing, as there is no Objective-C runtime.
+// message sends go to the stand-in object with that handle through the ObjCRuntime stand-in's dispatch,
+// as there is no Objective-C runtime.
 using System;
 using System.Runtime.InteropServices;
+using ObjCRuntime;
 
 namespace MacApi
 {
@@ -16,12 +18,8 @@ namespace MacApi
 
     public static class LibObjc
     {
-        public static void void_objc_msgSend_Int(IntPtr receiver, IntPtr selector, int arg1)
-        {
-        }
+        public static void void_objc_msgSend_Int(IntPtr receiver, IntPtr selector, int arg1) => Runtime.Send(Runtime.GetNSObject(receiver), Selector.GetName(selector), arg1);
 
-        public static void void_objc_msgSend_IntPtr(IntPtr receiver, IntPtr selector, IntPtr arg1)
-        {
-        }
+        public static void void_objc_msgSend_IntPtr(IntPtr receiver, IntPtr selector, IntPtr arg1) => Runtime.Send(Runtime.GetNSObject(receiver), Selector.GetName(selector), arg1);
     }
 }

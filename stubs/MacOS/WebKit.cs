@@ -3,9 +3,9 @@
 // after another, what the engine raises: the navigation policy asked of the policy delegate, provisional
 // load, the resource's identifier and request, its response and length, committed load, the new
 // JavaScript context, the title (when the HTML has one), the resource finished, the frame finished.
-// A new load cancels one in progress (resource failed, and frame failed if committed). There is no
-// script engine: scripts give null, script objects keep the values set on them. Preferences, history
-// and selection are kept in memory; there are no subframes and no editing engine.
+// A new load or stopLoading: cancels one in progress (resource failed, and frame failed if committed).
+// There is no script engine: scripts give null, script objects keep the values set on them. Preferences,
+// history and selection are kept in memory; there are no subframes and no editing engine.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -405,6 +405,12 @@ namespace WebKit
             if (EditingDelegate?.RespondsToSelector(selector) == true)
                 Runtime.Send(EditingDelegate, selector.Name, this, new Selector(name));
         }
+
+        /// <summary>
+        /// Ends the load in progress of the one frame there is; with nothing loading it does nothing.
+        /// </summary>
+        [Export("stopLoading:")]
+        void StopLoadingFrames(NSObject sender) => Cancel(MainFrame);
 
         /// <summary>
         /// Loads into the frame; entry is the history item gone to, or -1 for a new one after the current.

@@ -111,6 +111,20 @@ namespace MailClient.Tests
             browser.Reload();
             Pump(() => log.Contains("end http://example.com/b"));
             browser.StopLoad();
+            Application.DoEvents();
+            Assert.Equal("end http://example.com/b", log.Last());
+
+            // Stopped before it ends, a load does not finish; once committed, its resource and the frame fail.
+            frame.LoadUrl("http://example.com/c");
+            browser.StopLoad();
+            Loads.StopAt = "http://example.com/d";
+            frame.LoadUrl("http://example.com/d");
+            Pump(() => log.Contains("error HTTP code: -999"));
+            Loads.StopAt = null;
+            Load(frame, "http://example.com/e");
+            Assert.Equal(new[] { "navigate http://example.com/d", "browse http://example.com/d", "start http://example.com/d", "failed http://example.com/d",
+                "error HTTP code: -999", "end http://example.com/d", "navigate http://example.com/e", "browse http://example.com/e", "start http://example.com/e",
+                "context", "end http://example.com/e" }, log.Skip(log.IndexOf("end http://example.com/b") + 1));
 
             var view = browser.GetHost().GetWebView();
             string Decide(NSEventModifierMask flags)
@@ -512,8 +526,17 @@ namespace MailClient.Tests
 
         class Loads : CefLoadHandler
         {
-            protected override void OnLoadStart(CefBrowser browser, CefFrame frame, CefTransitionType transitionType) => log.Add("start " + frame.Url);
+            internal static string StopAt;
+
+            protected override void OnLoadStart(CefBrowser browser, CefFrame frame, CefTransitionType transitionType)
+            {
+                log.Add("start " + frame.Url);
+                if (frame.Url == StopAt)
+                    browser.StopLoad();
+            }
+
             protected override void OnLoadEnd(CefBrowser browser, CefFrame frame, int httpStatusCode) => log.Add("end " + frame.Url);
+            protected override void OnLoadError(CefBrowser browser, CefFrame frame, CefErrorCode errorCode, string errorText, string failedUrl) => log.Add("error " + errorText);
         }
 
         class Requests : CefRequestHandler
@@ -524,6 +547,12 @@ namespace MailClient.Tests
             {
                 log.Add("browse " + request.Url);
                 return Cancel;
+            }
+
+            protected override void OnResourceLoadComplete(CefBrowser browser, CefFrame frame, CefRequest request, CefResponse response, CefUrlRequestStatus status, long receivedContentLength)
+            {
+                if (status == CefUrlRequestStatus.Failed)
+                    log.Add("failed " + request.Url);
             }
         }
 
