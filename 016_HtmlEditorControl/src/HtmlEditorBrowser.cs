@@ -823,6 +823,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 					if (beforeLoadTextBuilder != null)
 					{
 						SetSelectedText(beforeLoadTextBuilder.ToString());
+						beforeLoadTextBuilder = null;
 					}
 				}
 
@@ -1507,7 +1508,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		string javaScript = "var sel = document.getSelection().toString(); var findText = '" + MailClient.HtmlOperations.JsUtils.JavaScriptStringEncodeNoXmlEmbed(findText, false) + "'; var success = false;" +
 			"if (sel == findText)\tsuccess = true;" +
 			"else\tsuccess = window.find(findText, " + matchCase.ToString().ToLower() + "); " +
-			"document.execCommand('InsertText', false, '" + MailClient.HtmlOperations.JsUtils.JavaScriptStringEncodeNoXmlEmbed(replaceText, false) + "'); success;";
+			"if (success)\tdocument.execCommand('InsertText', false, '" + MailClient.HtmlOperations.JsUtils.JavaScriptStringEncodeNoXmlEmbed(replaceText, false) + "'); success;";
 
 		EvaluateJavaScript(javaScript, message =>
 		{
@@ -2741,7 +2742,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		{
 			var sb = StringBuilderCache.Acquire();
 			bool ignoreData = false;
-			sb.Append("var html, text, deleteSelected, x, y; ");
+			sb.Append("var html = null, text = null, deleteSelected, x, y; ");
 
 			// On Mac, a dragged bitmap is saved to a temporary file and inserted as an image tag.
 			if (drgevent.Data.GetDataPresent(DataFormats.Bitmap) && this.IsRunningOnMac())

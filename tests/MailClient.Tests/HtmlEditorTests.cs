@@ -283,6 +283,13 @@ namespace MailClient.Tests
             Assert.DoesNotContain(-1, order);
             Assert.Equal(order.OrderBy(i => i), order);
             Assert.Contains("style.textContent = 'table:not([border]) td", scripts[order[2]]);
+
+            // The keys typed before the first load are not inserted into a document loaded later.
+            Mark();
+            editor.Load("http://example.com/second");
+            WaitFor(() => Scripts().Contains("allowModify = true;"));
+            Assert.Contains(Scripts(), s => s.StartsWith("if (document.body) { var range = document.createRange();"));
+            Assert.DoesNotContain(Scripts(), s => s.Contains("insertText"));
         }
 
         [Fact]
@@ -483,6 +490,7 @@ namespace MailClient.Tests
             var evaluated = Evaluated();
             Assert.Equal(new[] { "window.find('foo', false);", "window.find('foo', false);" }, evaluated.Skip(1).Take(2));
             Assert.StartsWith("var sel = document.getSelection().toString(); var findText = 'foo';", evaluated[3]);
+            Assert.EndsWith("if (success) document.execCommand('InsertText', false, ''); success;", evaluated[3]);
             Assert.StartsWith("var count = 0;var replace = '';while(window.find('foo', false))", evaluated[4]);
             Assert.Equal(3, Scripts().Count(s => s.StartsWith("if (document.body) { var range = document.createRange();")));
         }
@@ -809,11 +817,15 @@ namespace MailClient.Tests
             var text = Drag(NSPasteboard.NSPasteboardTypeString, "it's");
             Assert.Equal(NSDragOperation.Move, view.DraggingEntered(text));
             view.DraggingExited(text);
+            Assert.Equal(NSDragOperation.Move, view.DraggingEntered(text));
+            view.PrepareForDragOperation(text);
+            view.PerformDragOperation(text);
             Pump();
             var scripts = Scripts();
             Assert.Equal(Tested("showDragCaretOnPosition(10, 20)"), scripts[0]);
-            Assert.StartsWith("var html, text, deleteSelected, x, y; html = '\\u003cb\\u003ex\\u003c/b\\u003e'; deleteSelected = false; x = 10; y = 20; id = 'dragDropSelection'; var span = document.getElementById(id);", scripts[1]);
+            Assert.StartsWith("var html = null, text = null, deleteSelected, x, y; html = '\\u003cb\\u003ex\\u003c/b\\u003e'; deleteSelected = false; x = 10; y = 20; id = 'dragDropSelection'; var span = document.getElementById(id);", scripts[1]);
             Assert.Equal("id = 'dragDropSelection'; var span = document.getElementById(id); if (span) span.outerHTML = '';", scripts[2]);
+            Assert.StartsWith("var html = null, text = null, deleteSelected, x, y; text = 'it\\'s'; deleteSelected = false;", scripts.Last());
         }
 
         [Fact]
