@@ -209,7 +209,7 @@ namespace Xilium.CefGlue
 		/// The handle is truncated to 32 bits, so on 64-bit systems two views could share an
 		/// identifier. Use IsSame for identity instead.
 		/// </summary>
-		public int Identifier { get { return webView.Handle.ToInt32(); } }
+		public int Identifier { get { return unchecked((int)webView.Handle.ToInt64()); } }
 
 		public bool IsSame(CefBrowser that)
 		{
@@ -378,7 +378,7 @@ namespace Xilium.CefGlue
 					client.RequestHandler.HandleResourceRedirect(this, frame, req, ref newUrl);
 					if (newUrl != oldUrl){
 						if (newUrl != null){
-							var url = new NSUrl(newUrl);
+							var url = NSUrl.FromString(newUrl);
 							// If the new URL cannot be parsed, the request is left unchanged.
 							if(url != null){
 								var mutableRequest = (NSMutableUrlRequest)request.MutableCopy();
@@ -489,7 +489,7 @@ namespace Xilium.CefGlue
 			// Treated as a redirect whenever the URL that started the action differs from the URL
 			// now being requested; a missing original URL also counts as different when the
 			// request has one.
-			var isRedirect = (e.ActionInformation["WebActionOriginalURLKey"] as NSUrl) != e.Request?.Url;
+			var isRedirect = !Equals(e.ActionInformation["WebActionOriginalURLKey"] as NSUrl, e.Request?.Url);
 
 			// Keeps only the upper 16 bits of the modifier flags, where the Shift, Control, Option
 			// and Command masks live, so device-dependent low bits cannot spoil the exact Shift

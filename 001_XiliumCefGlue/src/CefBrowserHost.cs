@@ -157,8 +157,8 @@ namespace Xilium.CefGlue {
 
             var lifeSpanHandler = browser.client.LifeSpanHandler;
             if (lifeSpanHandler != null) {
-                lifeSpanHandler.HandleBeforeClose(browser);
                 lifeSpanHandler.HandleDoClose(browser);
+                lifeSpanHandler.HandleBeforeClose(browser);
             }
             // The client is swapped out before the view is torn down, so any late callbacks reach
             // the empty client, not the caller's handlers.
@@ -218,11 +218,11 @@ namespace Xilium.CefGlue {
             var zoomLevel = 0.0;
             // An empty value, a value that does not parse, or a zero or negative value falls
             // through to the default below.
-            if (!String.IsNullOrEmpty(stringValue) && Double.TryParse(stringValue, out zoomLevel) && zoomLevel > 0) {
+            if (!String.IsNullOrEmpty(stringValue) && Double.TryParse(stringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out zoomLevel) && zoomLevel > 0) {
                 return Math.Log(zoomLevel, 1.2);
             }
-            // The default is level 1, not 0, so a page with no zoom set reports 1.
-            return 1;
+            // A page with no zoom set reports level 0.
+            return 0;
         }
 
         public void SetZoomLevel(double value) {
@@ -317,7 +317,7 @@ namespace Xilium.CefGlue {
 					// call.
 					using (swizzle = new Swizzle<DrawPageBorderDelegate>(v.DocumentView, "drawPageBorderWithSize:", sarasa, false)) {
 						var result = op.RunOperation();
-						if (window != null) window.BecomeKeyWindow();
+						if (window != null) window.MakeKeyWindow();
 						callback?.BeginInvoke(result);
 					}
 				} else {
@@ -437,9 +437,8 @@ namespace Xilium.CefGlue {
 				var backgrounds = new NSButton();
 				backgrounds.SetButtonType(NSButtonType.Switch);
 				backgrounds.Title = options.GetString("PrintBackgroundsLocalizedLabel", "Print Backgrounds");
-				// This checkbox defaults to on, while PrintWithSettings defaults the real
-				// background setting to off. The two can disagree until the user clicks.
-				backgrounds.State = options.GetBool("PrintBackgrounds", true) ? NSCellStateValue.On : NSCellStateValue.Off;
+				// Defaults to off, as PrintWithSettings does for the real background setting.
+				backgrounds.State = options.GetBool("PrintBackgrounds", false) ? NSCellStateValue.On : NSCellStateValue.Off;
 				backgrounds.Action = new Selector(printBackgroundsDidChangeSel);
 				backgrounds.Target = this;
 				view.AddView(this.backgrounds = backgrounds, NSStackViewGravity.Leading);
@@ -545,7 +544,7 @@ namespace Xilium.CefGlue {
 				// http://stackoverflow.com/questions/14279084/generate-pdf-file-from-nsview
 				// https://developer.apple.com/library/mac/#documentation/graphicsimaging/conceptual/drawingwithquartz2d/dq_fonts/dq_fonts.html
 
-				var printInfo = NSPrintInfo.SharedPrintInfo;
+				var printInfo = (NSPrintInfo)NSPrintInfo.SharedPrintInfo.Copy();
 				printInfo.Orientation = settings.Landscape ? NSPrintingOrientation.Landscape : NSPrintingOrientation.Portrait;
 				// Margins are taken as given in points, without the content-margin scaling used
 				// for normal printing.
@@ -572,9 +571,9 @@ namespace Xilium.CefGlue {
 				// user.
 				op.ShowsPrintPanel = false;
 				op.ShowsProgressPanel = true;
-				var result = op.RunOperation();
+				success = op.RunOperation();
 
-				if (window != null) window.BecomeKeyWindow();
+				if (window != null) window.MakeKeyWindow();
 			} catch(Exception) {
 				success = false;
 			}
@@ -582,7 +581,7 @@ namespace Xilium.CefGlue {
 
 			if (callback != null) {
 				// The callback always runs later on the main thread, with success false if any
-				// step threw.
+				// step threw or the print operation failed.
 				NSApplication.SharedApplication.BeginInvokeOnMainThread(() => {
 					callback.HandlePdfPrintFinished( path, success);
 				});
@@ -657,13 +656,14 @@ namespace Xilium.CefGlue {
 
         /// <summary>
         /// Steps through misspellings one main-thread pass at a time until the selection comes back
-        /// to where it started. When firstRange is null, a second pass is also queued after it is
-        /// set.
+        /// to where it started, or until there is no selection. When firstRange is null, a second
+        /// pass is also queued after it is set.
         /// </summary>
         void RecheckAsync() {
             NSApplication.SharedApplication.BeginInvokeOnMainThread(() => {
                 browser.webView.CheckSpelling(browser.webView);
                 var curRange = browser.webView.SelectedDomRange;
+                if (curRange == null) return;
                 if (firstRange == null) {
                     firstRange = curRange;
                     RecheckAsync();

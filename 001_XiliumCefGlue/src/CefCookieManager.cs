@@ -76,8 +76,8 @@ namespace Xilium.CefGlue
                     try
                     {
                         // An empty name deletes every selected cookie. Names compare
-                        // case-insensitively, so "SID" matches "sid".
-                        if (string.IsNullOrEmpty(cookieName) || cookie.Name.Equals(cookieName, StringComparison.InvariantCultureIgnoreCase))
+                        // case-sensitively, so "SID" does not match "sid".
+                        if (string.IsNullOrEmpty(cookieName) || cookie.Name.Equals(cookieName, StringComparison.Ordinal))
                             cookieStorage.DeleteCookie(cookie);
                     } catch (Exception) { } // sloppy, but this stops the iteration from failing if all cookies are not deleted.
                 }

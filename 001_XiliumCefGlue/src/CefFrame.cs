@@ -108,16 +108,10 @@ namespace Xilium.CefGlue
                     CefUtility.WriteLine("Failed getting OuterHTML: " + ex);
                 }
             };
-            // The visitor is always called later. While the browser is loading, it is called after
-            // this frame finishes loading; otherwise the call is queued on the main thread.
+            // The visitor is always called later. While the browser is loading, it is called once
+            // after this frame finishes loading; otherwise the call is queued on the main thread.
             if (browser.IsLoading)
-                browser.webView.FinishedLoad += (sender, e) =>
-                {
-                    // FinishedLoad fires for every frame, so only this frame's event runs the
-                    // setter.
-                    if (e.ForFrame == frame)
-                        setter();
-                };
+                RunOnFinishedLoad(setter);
             else
                 NSApplication.SharedApplication.BeginInvokeOnMainThread(() => { setter(); });
         }
@@ -135,13 +129,27 @@ namespace Xilium.CefGlue
                 };
             };
             if (browser.IsLoading)
-                browser.webView.FinishedLoad += (sender, e) =>
-                {
-                    if (e.ForFrame == frame)
-                        setter();
-                };
+                RunOnFinishedLoad(setter);
             else
                 NSApplication.SharedApplication.BeginInvokeOnMainThread(() => { setter(); });
+        }
+
+        /// <summary>
+        /// FinishedLoad fires for every frame, so only this frame's event runs the setter, and
+        /// the handler is removed then.
+        /// </summary>
+        void RunOnFinishedLoad(Action setter)
+        {
+            EventHandler<WebFrameEventArgs> handler = null;
+            handler = (sender, e) =>
+            {
+                if (e.ForFrame == frame)
+                {
+                    browser.webView.FinishedLoad -= handler;
+                    setter();
+                }
+            };
+            browser.webView.FinishedLoad += handler;
         }
 
         public void LoadRequest(CefRequest request)

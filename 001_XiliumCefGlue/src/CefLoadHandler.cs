@@ -60,8 +60,7 @@ namespace Xilium.CefGlue
 
         /// <summary>
         /// The browser counts as loading if the caller says so or any frame in the tree is loading.
-        /// A frame with no data source counts as loading, so a frame not yet set up keeps the state
-        /// at true.
+        /// A frame with no committed data source does not count as loading.
         /// </summary>
         private void HandleLoadingStateChange(CefBrowser browser, bool loading = false)
         {
@@ -71,7 +70,7 @@ namespace Xilium.CefGlue
             // enough.
             browser.Iterate(browser.webView.MainFrame, (WebKit.WebFrame frame) =>
             {
-                isLoading |= frame.DataSource?.IsLoading ?? true;
+                isLoading |= frame.DataSource?.IsLoading ?? false;
             });
 
             CefUtility.WriteLine("CefLoadHandler.OnLoadingStateChange(" + browser.Identifier + "," + isLoading + ")");

@@ -169,6 +169,7 @@ namespace Xilium.CefGlue
 
                 // Pausing for the async read callback to call Continue or Cancel
                 dataReady.WaitOne();
+                dataReady.Reset();
 
                 if (!stopped)
                 {

@@ -223,7 +223,7 @@ namespace Xilium.CefGlue
             var builder = new StringBuilder("[");
             for (int i=0; i<a.Length; i++) {
                 object o = a[i];
-                builder.Append(LeftCondensed(o.ToString(), 64));
+                builder.Append(LeftCondensed(o?.ToString(), 64));
                 if (i != a.Length - 1)
                     builder.Append(", ");
             }

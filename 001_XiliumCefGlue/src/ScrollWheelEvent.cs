@@ -39,10 +39,10 @@ namespace Xilium.CefGlue
             deltaY = dy;
             scrollingDeltaX = dx;
             scrollingDeltaY = dy;
-            // Takes the view's frame midpoint into window coordinates, so the event lands at the
+            // Takes the view's bounds midpoint into window coordinates, so the event lands at the
             // view's centre. A view with no window yields a null Window, and WindowNumber then
             // throws.
-            locationInWindow = v.ConvertPointToView(new CGPoint(v.Frame.GetMidX(), v.Frame.GetMidY()), null);
+            locationInWindow = v.ConvertPointToView(new CGPoint(v.Bounds.GetMidX(), v.Bounds.GetMidY()), null);
         }
 
         [Export("timestamp")]

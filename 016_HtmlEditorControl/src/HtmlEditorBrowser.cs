@@ -189,7 +189,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		{
 			return str;
 		}
-		return str.Replace('\r', '\n').Replace("\r\n", "\n").Replace("\n", "\r\n");
+		return str.Replace("\r\n", "\n").Replace('\r', '\n').Replace("\n", "\r\n");
 	}
 
 	public static string HtmlEscapePlain(string str)
@@ -2182,7 +2182,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 
 	public void ShowImageProperties()
 	{
-		GetImageAttributes(imageProp =>
+		GetImageAttributes(imageProp => BeginInvoke(new MethodInvoker(() =>
 		{
 			var props = new FormImageProperties()
 			{
@@ -2200,7 +2200,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 			{
 				props?.Dispose();
 			}
-		});
+		})));
 	}
 
 	public void SetImageSrc(string src)

@@ -77,6 +77,8 @@ namespace AppKit
 
         public CGRect Frame { get; set; }
 
+        public CGRect Bounds => new CGRect(CGPoint.Empty, Frame.Size);
+
         public bool WantsLayer { get; set; }
 
         public NSView Superview { get; private set; }
@@ -146,7 +148,7 @@ namespace AppKit
 
         public CGPoint MouseLocationOutsideOfEventStream => CGPoint.Empty;
 
-        public void BecomeKeyWindow() => NSApplication.SharedApplication.KeyWindow = this;
+        public void MakeKeyWindow() => NSApplication.SharedApplication.KeyWindow = this;
 
         /// <summary>
         /// A scroll wheel event goes to the view under its location.

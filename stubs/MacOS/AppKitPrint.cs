@@ -41,6 +41,17 @@ namespace AppKit
         public PMPrintSession GetPrintSession() => session;
 
         public PMPrintSettings GetPrintSettings() => settings;
+
+        /// <summary>
+        /// A print info of its own, with the same dictionary entries, orientation and margins.
+        /// </summary>
+        public override NSObject Copy()
+        {
+            var copy = new NSPrintInfo { Orientation = Orientation, LeftMargin = LeftMargin, TopMargin = TopMargin, RightMargin = RightMargin, BottomMargin = BottomMargin };
+            foreach (var item in Dictionary.items)
+                copy.Dictionary[item.Key] = item.Value;
+            return copy;
+        }
     }
 
     [Flags]

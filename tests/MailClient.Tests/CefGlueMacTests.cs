@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using AppKit;
 using CoreGraphics;
@@ -131,7 +132,7 @@ namespace MailClient.Tests
             {
                 var listener = new Listener();
                 var info = new NSDictionary(new NSString("WebActionNavigationTypeKey"), new NSNumber((long)WebNavigationType.LinkClicked),
-                    new NSString("WebActionModifierFlagsKey"), new NSNumber((long)flags));
+                    new NSString("WebActionModifierFlagsKey"), new NSNumber((long)flags), new NSString("WebActionOriginalURLKey"), new NSUrl("http://example.com/link"));
                 view.PolicyDelegate.DecidePolicyForNavigation(view, info, new NSUrlRequest(new NSUrl("http://example.com/link")), view.MainFrame, listener);
                 return listener.Decision;
             }
@@ -141,6 +142,7 @@ namespace MailClient.Tests
             Assert.Empty(log);
             Assert.Equal("use", Decide(NSEventModifierMask.ShiftKeyMask));
             Assert.Equal(new[] { "navigate http://example.com/link", "browse http://example.com/link" }, log);
+            Assert.False(client.Request.Redirect);
             view.Editable = false;
             client.Request.Cancel = true;
             Assert.Equal("ignore", Decide(0));
@@ -288,11 +290,17 @@ namespace MailClient.Tests
             frame.LoadString("<html><head><title>T</title></head><body><p>Hi &amp; bye</p></body></html>", "http://example.com/b");
             Assert.True(browser.IsLoading);
             frame.GetText(visitor);
-            Assert.Empty(visitor.Values);
-            Pump(() => visitor.Values.Count == 1);
             frame.GetSource(visitor);
+            Assert.Empty(visitor.Values);
             Pump(() => visitor.Values.Count == 2);
             Assert.Equal(new[] { "Hi & bye", "<html><head><title>T</title></head><body><p>Hi &amp; bye</p></body></html>" }, visitor.Values);
+
+            // Asked during one load, the visitor is not called again by later loads.
+            Load(frame, "http://example.com/c");
+            frame.GetText(visitor);
+            Pump(() => visitor.Values.Count == 3);
+            Application.DoEvents();
+            Assert.Equal(3, visitor.Values.Count);
         }
 
         [Fact]
@@ -300,7 +308,7 @@ namespace MailClient.Tests
         {
             var host = Create().GetHost();
             host.SetZoomLevel(2);
-            Assert.Equal(1, host.GetZoomLevel());
+            Assert.Equal(0, host.GetZoomLevel());
         }
 
         [Fact]
@@ -320,8 +328,8 @@ namespace MailClient.Tests
             host.PrintToPdf("out.pdf", new CefPdfPrintSettings { Landscape = true, MarginTop = 7 }, pdf);
             Pump(() => pdf.Result != null);
             Assert.Equal("out.pdf True", pdf.Result);
-            Assert.Equal(NSPrintingOrientation.Landscape, info.Orientation);
-            Assert.Equal(7, (double)info.TopMargin);
+            Assert.Equal(NSPrintingOrientation.Portrait, info.Orientation);
+            Assert.Equal(15 * 2.938775510204082, (double)info.TopMargin, 6);
         }
 
         [Fact]
@@ -342,7 +350,7 @@ namespace MailClient.Tests
             Assert.Equal(0, visitor.Count);
             Assert.Throws<ArgumentNullException>(() => manager.VisitAllCookies(null));
 
-            Assert.True(manager.DeleteCookies("http://example.com/", "sid", null));
+            Assert.True(manager.DeleteCookies("http://example.com/", "SID", null));
             Assert.Equal(new[] { "theme", "sid" }, storage.Cookies.Select(c => c.Name));
             Assert.True(manager.DeleteCookies(null, null, null));
             Assert.Empty(storage.Cookies);
@@ -381,6 +389,13 @@ namespace MailClient.Tests
             new CefUrlProtocol(request, null, done).StartLoading();
             Pump(() => done.Log.Contains("finished"));
             Assert.Equal(new[] { "response 200 text/html", "data <p>He", "data llo</", "data p>", "finished" }, done.Log);
+
+            // A handler that continues after its read returns is not read again before it does.
+            var late = new ProtocolClient();
+            new CefUrlProtocol(new NSUrlRequest(new NSUrl("mail://late")), null, late).StartLoading();
+            Pump(() => late.Log.Contains("finished"));
+            Assert.Equal(done.Log, late.Log);
+            Assert.False(Resource.ReadWhilePending);
 
             var stopped = new ProtocolClient();
             var protocol = new CefUrlProtocol(new NSUrlRequest(new NSUrl("mail://slow")), null, stopped);
@@ -541,11 +556,12 @@ namespace MailClient.Tests
 
         class Requests : CefRequestHandler
         {
-            internal bool Cancel;
+            internal bool Cancel, Redirect;
 
             protected override bool OnBeforeBrowse(CefBrowser browser, CefFrame frame, CefRequest request, bool userGesture, bool isRedirect)
             {
                 log.Add("browse " + request.Url);
+                Redirect = isRedirect;
                 return Cancel;
             }
 
@@ -632,15 +648,18 @@ namespace MailClient.Tests
 
         class Factory : CefSchemeHandlerFactory
         {
-            protected override CefResourceHandler Create(CefBrowser browser, CefFrame frame, string schemeName, CefRequest request) => new Resource { Slow = request.Url.EndsWith("slow") };
+            protected override CefResourceHandler Create(CefBrowser browser, CefFrame frame, string schemeName, CefRequest request) => new Resource { Slow = request.Url.EndsWith("slow"), Late = request.Url.EndsWith("late") };
         }
 
         /// <summary>
-        /// Serves "&lt;p&gt;Hello&lt;/p&gt;" five bytes a read; a slow one never continues after its first read.
+        /// Serves "&lt;p&gt;Hello&lt;/p&gt;" five bytes a read; a slow one never continues after its first read,
+        /// a late one continues each read 20 ms later and notes a read asked for while one is pending.
         /// </summary>
         class Resource : CefResourceHandler
         {
-            internal bool Slow;
+            internal static bool ReadWhilePending;
+            internal bool Slow, Late;
+            volatile bool pending;
             readonly byte[] content = Encoding.UTF8.GetBytes("<p>Hello</p>");
             int offset;
 
@@ -659,10 +678,16 @@ namespace MailClient.Tests
 
             protected override bool ReadResponse(Stream response, int bytesToRead, out int bytesRead, CefCallback callback)
             {
+                ReadWhilePending |= pending;
                 bytesRead = Math.Min(5, content.Length - offset);
                 response.Write(content, offset, bytesRead);
                 offset += bytesRead;
-                if (!Slow)
+                if (Late)
+                {
+                    pending = true;
+                    Task.Delay(20).ContinueWith(_ => { pending = false; callback.Continue(); });
+                }
+                else if (!Slow)
                     callback.Continue();
                 return bytesRead > 0;
             }
