@@ -45,7 +45,7 @@ namespace AppKit
         /// <summary>
         /// A print info of its own, with the same dictionary entries, orientation and margins.
         /// </summary>
-        public override NSObject Copy()
+        public NSObject Copy()
         {
             var copy = new NSPrintInfo { Orientation = Orientation, LeftMargin = LeftMargin, TopMargin = TopMargin, RightMargin = RightMargin, BottomMargin = BottomMargin };
             foreach (var item in Dictionary.items)

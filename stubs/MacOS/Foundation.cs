@@ -96,8 +96,6 @@ namespace Foundation
 
         public virtual NSObject MutableCopy() => throw new NotSupportedException(GetType().Name + " has no mutable copy");
 
-        public virtual NSObject Copy() => throw new NotSupportedException(GetType().Name + " has no copy");
-
         /// <summary>
         /// Posts to the Windows Forms UI thread: the one calling now, else the last one seen while it
         /// lives; with none the action runs at once.
