@@ -371,7 +371,7 @@ namespace Xilium.CefGlue
 				// A redirect response means WebKit has already followed a redirect. The handler
 				// may rewrite the target; returning null from it drops the request.
 				if(redirectResponse != null){
-					var oldUrl = request.Url?.AbsoluteString?.ToString();
+					var oldUrl = request.Url?.AbsoluteString;
 					// Cloning the old URL lets the reference comparison below spot whether the
 					// handler replaced the string.
 					var newUrl = (string)oldUrl.Clone();
@@ -503,7 +503,7 @@ namespace Xilium.CefGlue
 
 			// In an editable view a plain link click is ignored so the user can place the caret in
 			// the link text. Shift alone, with no other modifier, still lets the link navigate.
-			cancel |= webView.Editable && navigationType == WebNavigationType.LinkClicked && ((long)eventFlags != (long)NSEventModifierMask.ShiftKeyMask);
+			cancel |= webView.Editable && navigationType == WebNavigationType.LinkClicked && (eventFlags != NSEventModifierMask.ShiftKeyMask);
 			var rph = GetRenderProcessHandler();
 			// Later handlers are asked only while nothing has cancelled yet, so the render process
 			// handler can veto before the request handler sees the navigation.
@@ -671,8 +671,8 @@ return null;
 		{
 			if (renderProcessHandler == null)
 			{
-				var rph = CefApp.Instance.RenderProcessHandler.GetType();
-				renderProcessHandler = (CefRenderProcessHandler)Activator.CreateInstance(rph);
+				var handlerType = CefApp.Instance.RenderProcessHandler.GetType();
+				renderProcessHandler = (CefRenderProcessHandler)Activator.CreateInstance(handlerType);
 			}
 
 			return renderProcessHandler;

@@ -257,13 +257,13 @@ namespace Xilium.CefGlue {
 		}
 
 		// NOTE: Both printer name and print-ranges are ignored for now.
-		public void PrintWithSettings(string printerName, CefRange[] ranges, int copes, bool collate, CefPrintCallback callback) {
+		public void PrintWithSettings(string printerName, CefRange[] ranges, int copies, bool collate, CefPrintCallback callback) {
 			try {
 			
 				// Options come from the callback through reflection (see Extension.GetOptions).
 				// With no callback, every option takes its default.
 				var opts = callback?.GetOptions() ?? new Dictionary<string, object>();
-				browser.webView.Preferences.ShouldPrintBackgrounds = opts.GetBool("PrintBackgrounds", false);
+				browser.webView.Preferences.ShouldPrintBackgrounds = opts.GetBool(PrintKeys.PrintBackgrounds, false);
 
 				var printInfo = NSPrintInfo.SharedPrintInfo;
 				printInfo.Orientation = NSPrintingOrientation.Portrait;
@@ -281,8 +281,7 @@ namespace Xilium.CefGlue {
 				printInfo.RightMargin = contentMargin.Right * scale;
 				printInfo.BottomMargin = contentMargin.Bottom * scale;
 
-				var frame = browser.GetMainFrame ();
-				var v = frame.frame.FrameView;
+				var v = browser.GetMainFrame ().frame.FrameView;
 				var op = v.GetPrintOperation(printInfo);
 				var pp = op.PrintPanel;
 				pp.Options = pp.Options
@@ -300,7 +299,7 @@ namespace Xilium.CefGlue {
 				Swizzle<DrawPageBorderDelegate> swizzle = null;
 				// Replaces the view's drawPageBorderWithSize:. The original is restored and called
 				// first, then the header and footer are drawn over it on each page.
-				DrawPageBorderDelegate sarasa = (IntPtr instance, IntPtr selector, CGSize size) => {
+				DrawPageBorderDelegate drawPageBorder = (IntPtr instance, IntPtr selector, CGSize size) => {
 					using (var unswizzle= swizzle.Restore()) {
 						unswizzle.Delegate(instance, selector, size);
 					}
@@ -315,7 +314,7 @@ namespace Xilium.CefGlue {
 				if (usePrintDialogInsteadOfSheet) {
 					// On the dialog path the swizzle lasts only for the synchronous RunOperation
 					// call.
-					using (swizzle = new Swizzle<DrawPageBorderDelegate>(v.DocumentView, "drawPageBorderWithSize:", sarasa, false)) {
+					using (swizzle = new Swizzle<DrawPageBorderDelegate>(v.DocumentView, "drawPageBorderWithSize:", drawPageBorder, false)) {
 						var result = op.RunOperation();
 						if (window != null) window.MakeKeyWindow();
 						callback?.BeginInvoke(result);
@@ -323,10 +322,9 @@ namespace Xilium.CefGlue {
 				} else {
 					// On the sheet path the print runs after this method returns, so the swizzle
 					// is disposed in the delegate's completion handler instead.
-					swizzle = new Swizzle<DrawPageBorderDelegate>(v.DocumentView, "drawPageBorderWithSize:", sarasa, false);
+					swizzle = new Swizzle<DrawPageBorderDelegate>(v.DocumentView, "drawPageBorderWithSize:", drawPageBorder, false);
 
-					PrintDelegate printDelegate;
-					printDelegate = new PrintDelegate(callback, () => swizzle.Dispose());
+					var printDelegate = new PrintDelegate(callback, () => swizzle.Dispose());
 					op.RunOperationModal(window, printDelegate, new Selector(PrintDelegate.CallbackSelector), IntPtr.Zero);
 				}
 			} catch {
@@ -429,7 +427,7 @@ namespace Xilium.CefGlue {
 				var headers = new NSButton();
 				headers.SetButtonType(NSButtonType.Switch);
 				headers.Title = options.GetString("PrintHeadersAndFootersLocalizedLabel", "Print Headers and Footers");
-				headers.State = options.GetBool("PrintHeadersAndFooters", true) ? NSCellStateValue.On : NSCellStateValue.Off;
+				headers.State = options.GetBool(PrintKeys.PrintHeadersAndFooters, true) ? NSCellStateValue.On : NSCellStateValue.Off;
 				headers.Action = new Selector(printHeadersAndFootersDidChangeSel);
 				headers.Target = this;
 				view.AddView(this.headers = headers, NSStackViewGravity.Leading);
@@ -438,7 +436,7 @@ namespace Xilium.CefGlue {
 				backgrounds.SetButtonType(NSButtonType.Switch);
 				backgrounds.Title = options.GetString("PrintBackgroundsLocalizedLabel", "Print Backgrounds");
 				// Defaults to off, as PrintWithSettings does for the real background setting.
-				backgrounds.State = options.GetBool("PrintBackgrounds", false) ? NSCellStateValue.On : NSCellStateValue.Off;
+				backgrounds.State = options.GetBool(PrintKeys.PrintBackgrounds, false) ? NSCellStateValue.On : NSCellStateValue.Off;
 				backgrounds.Action = new Selector(printBackgroundsDidChangeSel);
 				backgrounds.Target = this;
 				view.AddView(this.backgrounds = backgrounds, NSStackViewGravity.Leading);
@@ -487,13 +485,13 @@ namespace Xilium.CefGlue {
 			[Export(printHeadersAndFootersSel)]
 			public virtual bool PrintHeadersAndFooters {
 				get {
-					return d.GetBool("PrintHeadersAndFooters", false);
+					return d.GetBool(PrintKeys.PrintHeadersAndFooters, false);
 				}
 				set {
 					// The Will and Did change calls are what the print panel watches, through
 					// KeyPathsForValuesAffectingPreview.
 					this.WillChangeValue(printHeadersAndFootersSel);
-					d.SetBool("PrintHeadersAndFooters", value);
+					d.SetBool(PrintKeys.PrintHeadersAndFooters, value);
 					this.DidChangeValue(printHeadersAndFootersSel);
 				}
 			}
@@ -641,7 +639,7 @@ namespace Xilium.CefGlue {
             }
 
             // Brute-force: Disable and re-enable continuous spell-check if alt-key is pressed.
-            if (((ulong)NSEvent.CurrentModifierFlags & (ulong)NSEventModifierMask.AlternateKeyMask) != 0) {
+            if ((NSEvent.CurrentModifierFlags & NSEventModifierMask.AlternateKeyMask) != 0) {
                 browser.webView.ContinuousSpellCheckingEnabled = false;
                 browser.webView.ContinuousSpellCheckingEnabled = true;
 

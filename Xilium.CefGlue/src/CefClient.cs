@@ -102,10 +102,10 @@ namespace Xilium.CefGlue
 		internal CefDialogHandler		DialogHandler { get { return GetDialogHandler(); } }
 		internal CefDisplayHandler		DisplayHandler { get { return GetDisplayHandler(); } }
 		internal CefDownloadHandler		DownloadHandler { get { return GetDownloadHandler(); } }
-		internal CefDragHandler			CefDragHandler { get { return GetDragHandler(); } }
-		internal CefFindHandler			CefFindHandler { get { return GetFindHandler(); } }
-		internal CefFocusHandler		CefFocusHandler { get { return GetFocusHandler(); } }
-		internal CefJSDialogHandler		CefJSDialogHandler { get { return GetJSDialogHandler(); } }
+		internal CefDragHandler			DragHandler { get { return GetDragHandler(); } }
+		internal CefFindHandler			FindHandler { get { return GetFindHandler(); } }
+		internal CefFocusHandler		FocusHandler { get { return GetFocusHandler(); } }
+		internal CefJSDialogHandler		JSDialogHandler { get { return GetJSDialogHandler(); } }
 		internal CefKeyboardHandler		KeyboardHandler { get { return GetKeyboardHandler(); } }
 		internal CefLifeSpanHandler		LifeSpanHandler { get { return GetLifeSpanHandler(); } }
 		internal CefLoadHandler			LoadHandler { get { return GetLoadHandler(); } }

@@ -281,9 +281,9 @@ namespace Xilium.CefGlue
                 jsStub = new JSStub(this, jsStubName);
                 windowObject.SetValueForKey(jsStub, new NSString(jsStubName));
 
-                var app = browser.GetRenderProcessHandler();
-                if (app != null)
-                    app.onContextCreated(browser, this, v8Context);
+                var renderProcessHandler = browser.GetRenderProcessHandler();
+                if (renderProcessHandler != null)
+                    renderProcessHandler.onContextCreated(browser, this, v8Context);
 
                 jsStub.Initialize(windowObject);
             }
@@ -293,9 +293,9 @@ namespace Xilium.CefGlue
         {
             if (v8Context != null)
             {
-                var app = browser.GetRenderProcessHandler();
-                if (app != null)
-                    app.onContextReleased(browser, this, v8Context);
+                var renderProcessHandler = browser.GetRenderProcessHandler();
+                if (renderProcessHandler != null)
+                    renderProcessHandler.onContextReleased(browser, this, v8Context);
                 // Cleared only after the handler is notified, so the handler still receives the
                 // released context.
                 v8Context = null;

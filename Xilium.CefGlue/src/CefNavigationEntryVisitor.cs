@@ -8,7 +8,7 @@ namespace Xilium.CefGlue
     {
         /// <summary>
         /// Method that will be executed. Do not keep a reference to |entry| outside of
-        /// this method. |object| will be true if this is the current navigation entry,
+        /// this method. |current| will be true if this is the current navigation entry,
         /// |index| will be the 0-based index of this navigation entry, and |total|
         /// will be the total number of navigation entries. Set |deleteEntry| to true
         /// to delete this entry. Return true to continue visiting entries and false to

@@ -9,7 +9,7 @@ namespace Xilium.CefGlue
     [Register("CefUrlProtocol")]
     public class CefUrlProtocol : NSUrlProtocol
     {
-        static readonly IntPtr initWithRequestSelectorHandle = Selector.GetHandle("initWithRequest:cachedResponse:client:");
+        static readonly IntPtr initWithRequestSelectorHandle = Selector.GetHandle(InitWithRequestSignature);
 
         [Export("canInitWithRequest:")]
         public static bool canInitWithRequest (NSUrlRequest request) 
@@ -116,11 +116,11 @@ namespace Xilium.CefGlue
 
             response = CefResponse.Create();
 
-            long responsedLength;
-            string mimetype;
-            // The length and mimetype outputs are ignored. Status and MIME type are taken from the
-            // response object.
-            handler.getResponseHeaders (response, out responsedLength, out mimetype);
+            long responseLength;
+            string redirectUrl;
+            // The length and redirect URL outputs are ignored. Status and MIME type are taken from
+            // the response object.
+            handler.getResponseHeaders (response, out responseLength, out redirectUrl);
 
             var headers = new NSMutableDictionary();
             if (response.MimeType != null)

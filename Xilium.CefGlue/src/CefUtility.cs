@@ -93,7 +93,7 @@ namespace Xilium.CefGlue
         /// </summary>
         public static string LeftCondensed (string s, int l = 255)
         {
-            s = s == null ? "" : trimmer.Replace (s.ToString (), " ");
+            s = s == null ? "" : trimmer.Replace (s, " ");
             return s.Substring (0, Math.Min (s.Length, l)) + (s.Length > l ? "..." : "");
         }
 
@@ -209,8 +209,7 @@ namespace Xilium.CefGlue
         {
             var builder = new StringBuilder("[");
             for (int i=0; i<a.Length; i++) {
-                CefV8Value v = a[i];
-                builder.Append(LeftCondensed(ToString(v), 64));
+                builder.Append(LeftCondensed(ToString(a[i]), 64));
                 if (i != a.Length - 1)
                     builder.Append(", ");
             }
@@ -222,8 +221,7 @@ namespace Xilium.CefGlue
         {
             var builder = new StringBuilder("[");
             for (int i=0; i<a.Length; i++) {
-                object o = a[i];
-                builder.Append(LeftCondensed(o?.ToString(), 64));
+                builder.Append(LeftCondensed(a[i]?.ToString(), 64));
                 if (i != a.Length - 1)
                     builder.Append(", ");
             }

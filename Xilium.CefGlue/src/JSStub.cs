@@ -33,8 +33,8 @@ namespace Xilium.CefGlue
         internal void Initialize(WebScriptObject windowObject)
         {
             this.windowObject = windowObject;
-            foreach (var wrapper in wrappers.Keys)
-                Define(wrapper);
+            foreach (var functionName in wrappers.Keys)
+                Define(functionName);
         }
 
         internal void AddWrapper(CefV8Value function)

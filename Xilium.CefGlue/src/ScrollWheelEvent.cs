@@ -14,7 +14,7 @@ namespace Xilium.CefGlue
     class ScrollWheelEvent : NSEvent
     {
         internal double timestamp;
-        internal NSWindow w;
+        internal NSWindow window;
         internal short subtype;
         internal nfloat scrollCount;
         internal nfloat deltaX;
@@ -34,7 +34,7 @@ namespace Xilium.CefGlue
         /// </summary>
         public ScrollWheelEvent(NSView v, nfloat dx, nfloat dy)
         {
-            w = v.Window;
+            window = v.Window;
             deltaX = dx;
             deltaY = dy;
             scrollingDeltaX = dx;
@@ -48,9 +48,9 @@ namespace Xilium.CefGlue
         [Export("timestamp")]
         public override double Timestamp { get { return timestamp; } }
         [Export("window")]
-        public override NSWindow Window { get { return w; } }
+        public override NSWindow Window { get { return window; } }
         [Export("windowNumber")]
-        public override nint WindowNumber { get { return w.WindowNumber; } }
+        public override nint WindowNumber { get { return window.WindowNumber; } }
         [Export("type")]
         public override NSEventType Type { get { return NSEventType.ScrollWheel; } }
         [Export("subtype")]

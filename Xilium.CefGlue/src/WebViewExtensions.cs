@@ -56,19 +56,19 @@ namespace Xilium.CefGlue
 		/// One shared timer for all views: a scroll request made while another is running is
 		/// ignored.
 		/// </summary>
-		static NSTimer t;
+		static NSTimer smoothScrollTimer;
 
 		public static void EmulateSmoothScroll(this WebView view, bool up, double speed = 1)
 		{
-			if (t != null)
+			if (smoothScrollTimer != null)
 				return;
 
 			// The mouse position is turned into view coordinates and then superview coordinates,
 			// which is the space HitTest expects.
 			var p = view.Window.MouseLocationOutsideOfEventStream;
-			var x = view.ConvertPointFromView (p, null);
-			var y = view.ConvertPointToView (x, view.Superview);
-			var target = view.HitTest (y);
+			var pointInView = view.ConvertPointFromView (p, null);
+			var pointInSuperview = view.ConvertPointToView (pointInView, view.Superview);
+			var target = view.HitTest (pointInSuperview);
 
 			// Each entry is a delta, scroll phase and momentum phase, sent 10 ms apart. With speed
 			// 2 scrolling up, the third delta is -178.
@@ -87,7 +87,7 @@ namespace Xilium.CefGlue
 				var sgn = (nfloat)(up ? -1 : 1);
 				int i = 0;
 
-				t = NSTimer.CreateRepeatingScheduledTimer ( 0.01, (timer) => {
+				smoothScrollTimer = NSTimer.CreateRepeatingScheduledTimer ( 0.01, (timer) => {
 					if (i < events.Count) {
 						var e = events [i];
 						target.Send (new ScrollWheelEvent (view, 0, sgn * (nfloat)speed * e.Item1) {
@@ -100,8 +100,8 @@ namespace Xilium.CefGlue
 					} else {
 						// Runs one tick after the last event, then clears the field so a new
 						// scroll can start.
-						t.Invalidate ();
-						t = null;
+						smoothScrollTimer.Invalidate ();
+						smoothScrollTimer = null;
 					}
 					i++;
 				});
