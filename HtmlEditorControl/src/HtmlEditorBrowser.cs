@@ -277,22 +277,22 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 
 		EvaluateJavaScript(javaScript, message =>
 		{
-			using var args1 = message.Arguments;
-			using var args = args1.GetList(0)!;
+			using var messageArgs = message.Arguments;
+			using var args = messageArgs.GetList(0)!;
 			// Index 7 holds whether getImage() found an image at the selection, not a count. When
 			// it is true, bold, italic, underline, strikethrough, subscript and superscript are
 			// all reported as false, whatever the script returned for them.
-			var isMultiselection = args.GetBool(7);
+			var imageSelected = args.GetBool(7);
 			string family = args.GetString(0) ?? string.Empty;
 			string sizeStr = args.GetString(1) ?? string.Empty;
-			bool bold = !isMultiselection && args.GetBool(2);
-			bool italic = !isMultiselection && args.GetBool(3);
-			bool underline = !isMultiselection && args.GetBool(4);
+			bool bold = !imageSelected && args.GetBool(2);
+			bool italic = !imageSelected && args.GetBool(3);
+			bool underline = !imageSelected && args.GetBool(4);
 			string cssFontSize = args.GetString(5) ?? string.Empty;
 			GraphicsUnit unit = GraphicsUnit.Point;
-			bool strikethrough = !isMultiselection && args.GetBool(8);
-			bool subscript = !isMultiselection && args.GetBool(9);
-			bool superscript = !isMultiselection && args.GetBool(10);
+			bool strikethrough = !imageSelected && args.GetBool(8);
+			bool subscript = !imageSelected && args.GetBool(9);
+			bool superscript = !imageSelected && args.GetBool(10);
 
 			// emSize stays 0 when the computed size is empty, has a unit other than px or pt, or
 			// fails to parse. The unit then stays Point. Example: "13.5px" gives 13.5 Pixel, and
@@ -319,13 +319,13 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 			int.TryParse(sizeStr, out var sizeInt);
 
 			// Strips one pair of single quotes from the family name. "'Segoe UI', sans" becomes
-			// "Segoe UI". A lone "'" or "''" is left as is, because i2 must be at least 2.
+			// "Segoe UI". A lone "'" or "''" is left as is, because closingQuote must be at least 2.
 			if (family.Length > 0 && family[0] == '\'')
 			{
-				int i2 = family.IndexOf('\'', 1);
-				if (i2 > 1)
+				int closingQuote = family.IndexOf('\'', 1);
+				if (closingQuote > 1)
 				{
-					family = family.Substring(1, i2 - 1);
+					family = family.Substring(1, closingQuote - 1);
 				}
 			}
 
@@ -486,8 +486,8 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		// When no image is selected the array is empty, and every Get below reads a missing index.
 		EvaluateJavaScript(javaScript, message =>
 		{
-			using var args1 = message.Arguments;
-			using var args = args1.GetList(0)!;
+			using var messageArgs = message.Arguments;
+			using var args = messageArgs.GetList(0)!;
 			bool widthAttr = args.GetBool(0);
 			bool heightAttr = args.GetBool(1);
 
@@ -682,12 +682,12 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 				return;
 
 			case "linkClick":
-				string s8 = args.GetString(4);
+				string linkHref = args.GetString(4);
 				// A link is followed only with the Command modifier, which matches the hint shown
 				// in the tooltip.
-				if (ModifierKeys == Keys.Control && !string.IsNullOrEmpty(s8))
+				if (ModifierKeys == Keys.Control && !string.IsNullOrEmpty(linkHref))
 				{
-					Load(s8);
+					Load(linkHref);
 				}
 				break;
 
@@ -905,15 +905,14 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 	protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
 	{
 		// intercept clipboard operations
-		KeyEventArgs kk = new(keyData);
+		KeyEventArgs keyArgs = new(keyData);
 
 		// Copy is handled before the ReadOnly check, so copying works in read-only mode too.
-		bool isCopy = kk.KeyData.IsCopy();
-		if (isCopy)
+		if (keyArgs.KeyData.IsCopy())
 		{
 			// With shortcuts disabled, the key goes to the browser's own handler, and the method
 			// still reports it as handled.
-			if (!ShortcutsEnabled && kk.KeyCode == Keys.C)
+			if (!ShortcutsEnabled && keyArgs.KeyCode == Keys.C)
 			{
 				// send Ctrl+C to the browser
 				base.ProcessCmdKey(ref msg, keyData);
@@ -929,12 +928,12 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 			return base.ProcessCmdKey(ref msg, keyData);
 		}
 
-		if (kk.Modifiers == (Keys.Shift | Keys.Control) && kk.KeyCode == Keys.V)
+		if (keyArgs.Modifiers == (Keys.Shift | Keys.Control) && keyArgs.KeyCode == Keys.V)
 		{
 			// The Ctrl+Shift+V plain paste is taken only for the key-state combination tested
 			// here. Otherwise the key falls through to base handling, because the else-if chain
 			// below is skipped.
-			if (WinApi.Win32.GetKeyState(161) >= 0 || WinApi.Win32.GetKeyState(163) < 0)
+			if (WinApi.Win32.GetKeyState((int)Keys.RShiftKey) >= 0 || WinApi.Win32.GetKeyState((int)Keys.RControlKey) < 0)
 			{
 				// paste without formatting
 				if (!ShortcutsEnabled)
@@ -948,10 +947,10 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 				return true;
 			}
 		}
-		else if (kk.KeyData.IsPaste())
+		else if (keyArgs.KeyData.IsPaste())
 		{
 			// send paste operation to the main frame
-			if (!ShortcutsEnabled && kk.KeyCode == Keys.V)
+			if (!ShortcutsEnabled && keyArgs.KeyCode == Keys.V)
 			{
 				// send Ctrl+V to the browser
 				base.ProcessCmdKey(ref msg, keyData);
@@ -960,7 +959,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 
 			return PasteInternal();
 		}
-		else if (kk.Modifiers == Keys.Control && kk.KeyCode == Keys.F)
+		else if (keyArgs.Modifiers == Keys.Control && keyArgs.KeyCode == Keys.F)
 		{
 			if (!ShortcutsEnabled)
 			{
@@ -972,7 +971,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 			ShowFindReplaceDialog(false);
 			return true;
 		}
-		else if (kk.KeyData.IsCut())
+		else if (keyArgs.KeyData.IsCut())
 		{
 			if (!ShortcutsEnabled)
 			{
@@ -984,7 +983,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 			Cut();
 			return true;
 		}
-		else if (kk.KeyData.IsUndo())
+		else if (keyArgs.KeyData.IsUndo())
 		{
 			if (!ShortcutsEnabled)
 			{
@@ -996,7 +995,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 			Undo();
 			return true;
 		}
-		else if (kk.KeyData.IsRedo())
+		else if (keyArgs.KeyData.IsRedo())
 		{
 			if (!ShortcutsEnabled)
 			{
@@ -1010,7 +1009,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		}
 
 		// Italic - use this even when default browser shortcuts are turned off
-		if (kk.Modifiers == Keys.Control && kk.KeyCode == Keys.I)
+		if (keyArgs.Modifiers == Keys.Control && keyArgs.KeyCode == Keys.I)
 		{
 			if (ShortcutsFormattingEnabled)
 			{
@@ -1020,7 +1019,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		}
 
 		// Underline - use this even when default browser shortcuts are turned off
-		if (kk.Modifiers == Keys.Control && kk.KeyCode == Keys.U)
+		if (keyArgs.Modifiers == Keys.Control && keyArgs.KeyCode == Keys.U)
 		{
 			if (ShortcutsFormattingEnabled)
 			{
@@ -1031,7 +1030,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		}
 
 		// Bold - use this even when default browser shortcuts are turned off
-		if (kk.Modifiers == Keys.Control && kk.KeyCode == Keys.B)
+		if (keyArgs.Modifiers == Keys.Control && keyArgs.KeyCode == Keys.B)
 		{
 			if (ShortcutsFormattingEnabled)
 			{
@@ -1041,7 +1040,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		}
 
 		// Shift+Tab
-		if (kk.Modifiers == Keys.Shift && kk.KeyCode == Keys.Tab)
+		if (keyArgs.Modifiers == Keys.Shift && keyArgs.KeyCode == Keys.Tab)
 		{
 			// Inside a list, Shift+Tab outdents. Otherwise it deletes the four characters before a
 			// collapsed caret, but only if they are all whitespace. This undoes the four
@@ -1091,7 +1090,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		}
 
 		// plain Tab
-		if (kk.KeyCode == Keys.Tab)
+		if (keyArgs.KeyCode == Keys.Tab)
 		{
 			// Tab indents inside lists and otherwise inserts four non-breaking spaces. It never
 			// moves focus while editable.
@@ -1104,7 +1103,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 			return true;
 		}
 
-		if (kk.KeyCode == Keys.Space && kk.Control)
+		if (keyArgs.KeyCode == Keys.Space && keyArgs.Control)
 		{
 			FormatRemove();
 			return true;
@@ -1113,21 +1112,21 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		if (ShortcutsEnabled && ShortcutsFormattingEnabled)
 		{
 			// Ctrl + K
-			if (kk.Modifiers == Keys.Control && kk.KeyCode == Keys.K)
+			if (keyArgs.Modifiers == Keys.Control && keyArgs.KeyCode == Keys.K)
 			{
 				InsertLink();
 				return true;
 			}
 
 			// Ctrl + Shift + I
-			if (kk.KeyData.HasDisjointModifier() && kk.Shift && kk.KeyCode == Keys.I)
+			if (keyArgs.KeyData.HasCommandModifier() && keyArgs.Shift && keyArgs.KeyCode == Keys.I)
 			{
 				InsertImage();
 				return true;
 			}
 
 			// Ctrl + M
-			if (kk.Modifiers == Keys.Control && kk.KeyCode == Keys.M)
+			if (keyArgs.Modifiers == Keys.Control && keyArgs.KeyCode == Keys.M)
 			{
 				InsertImageAsLink();
 				return true;
@@ -1135,7 +1134,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		}
 
 		// Ctrl + Shift pressed
-		if (kk.KeyData.HasDisjointModifier() && (WinApi.Win32.GetKeyState(161) & 0x8000) == 0x8000)
+		if (keyArgs.KeyData.HasCommandModifier() && (WinApi.Win32.GetKeyState((int)Keys.RShiftKey) & 0x8000) == 0x8000)
 		{
 			if (countPressedKeysWithoutCtrlShift() == 0)
 			{
@@ -1143,7 +1142,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 				return true;
 			}
 		}
-		else if (kk.KeyData.HasDisjointModifier() && (WinApi.Win32.GetKeyState(160) & 0x8000) == 0x8000)
+		else if (keyArgs.KeyData.HasCommandModifier() && (WinApi.Win32.GetKeyState((int)Keys.LShiftKey) & 0x8000) == 0x8000)
 		{
 			if (countPressedKeysWithoutCtrlShift() == 0)
 			{
@@ -1684,8 +1683,8 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 		{
 			var prop = new HtmlTableProperty(true);
 
-			using (var args1 = message.Arguments)
-			using (var args = args1.GetList(0)!)
+			using (var messageArgs = message.Arguments)
+			using (var args = messageArgs.GetList(0)!)
 			{
 				// caption text
 				prop.CaptionText = args.GetString(0) ?? string.Empty;
@@ -1731,9 +1730,9 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 				}
 
 				// table border
-				if (byte.TryParse(args.GetString(3) ?? string.Empty, out byte byteVal1))
+				if (byte.TryParse(args.GetString(3) ?? string.Empty, out byte borderSize))
 				{
-					prop.BorderSize = byteVal1;
+					prop.BorderSize = borderSize;
 				}
 
 				// table columns
@@ -1743,15 +1742,15 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 				prop.TableRows = (byte)args.GetInt(5);
 
 				// cell padding
-				if (byte.TryParse(args.GetString(6) ?? string.Empty, out byte byteVal2))
+				if (byte.TryParse(args.GetString(6) ?? string.Empty, out byte cellPadding))
 				{
-					prop.CellPadding = byteVal2;
+					prop.CellPadding = cellPadding;
 				}
 
 				// cell spacing
-				if (byte.TryParse(args.GetString(7) ?? string.Empty, out byte byteVal3))
+				if (byte.TryParse(args.GetString(7) ?? string.Empty, out byte cellSpacing))
 				{
-					prop.CellSpacing = byteVal3;
+					prop.CellSpacing = cellSpacing;
 				}
 
 				// table width
@@ -2642,14 +2641,14 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 	{
 		var kbState = new byte[256];
 		WinApi.Win32.GetKeyboardState(kbState);
-		kbState[16] = 0;
-		kbState[0x11] = 0;
-		kbState[0xA0] = 0;
-		kbState[0xA1] = 0;
-		kbState[0xA2] = 0;
-		kbState[0xA3] = 0;
+		kbState[(int)Keys.ShiftKey] = 0;
+		kbState[(int)Keys.ControlKey] = 0;
+		kbState[(int)Keys.LShiftKey] = 0;
+		kbState[(int)Keys.RShiftKey] = 0;
+		kbState[(int)Keys.LControlKey] = 0;
+		kbState[(int)Keys.RControlKey] = 0;
 
-		return kbState.Count(kk => (kk & 0x80) == 0x80);
+		return kbState.Count(state => (state & 0x80) == 0x80);
 	}
 
 	private void FormInsertSymbol_SymbolSelected(object sender, FormInsertSymbol.SymbolSelectedEventArgs e)
@@ -2893,7 +2892,7 @@ public partial class HtmlEditorBrowser : CefWebBrowserEx
 	/// <summary>
 	/// A callback for attributes of table at current cursor position
 	/// </summary>
-	public delegate void SelectionAttributesCallback(HtmlSelectionProperty font);
+	public delegate void SelectionAttributesCallback(HtmlSelectionProperty selection);
 
 	/// <summary>
 	/// A callback for font colors at current cursor position

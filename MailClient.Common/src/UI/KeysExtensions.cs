@@ -50,7 +50,7 @@ public static class KeysExtensions
 	/// <summary>
 	/// Whether the command modifier (Ctrl) is held, with or without others.
 	/// </summary>
-	public static bool HasDisjointModifier(this Keys keys)
+	public static bool HasCommandModifier(this Keys keys)
 	{
 		return (keys & Keys.Control) == Keys.Control;
 	}
