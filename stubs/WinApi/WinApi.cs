@@ -45,11 +45,11 @@ namespace WinApi
             var keys = Control.ModifierKeys;
             switch (key)
             {
-                case 0x10: case 0xA0: case 0xA1:
+                case (int)Keys.ShiftKey: case (int)Keys.LShiftKey: case (int)Keys.RShiftKey:
                     return (keys & Keys.Shift) != 0;
-                case 0x11: case 0xA2: case 0xA3:
+                case (int)Keys.ControlKey: case (int)Keys.LControlKey: case (int)Keys.RControlKey:
                     return (keys & Keys.Control) != 0;
-                case 0x12: case 0xA4: case 0xA5:
+                case (int)Keys.Menu: case (int)Keys.LMenu: case (int)Keys.RMenu:
                     return (keys & Keys.Alt) != 0;
                 default:
                     return false;

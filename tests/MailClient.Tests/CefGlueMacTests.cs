@@ -18,7 +18,7 @@ using Xunit;
 namespace MailClient.Tests
 {
     /// <summary>
-    /// 001 as a library caller uses it, on a Windows Forms UI thread; where macOS would call into 001
+    /// CefGlue.Mac as a library caller uses it, on a Windows Forms UI thread; where macOS would call into it
     /// (policy, UI and editing delegates, URL loading, drags) the test calls that entry.
     /// </summary>
     public class CefGlueMacTests : IDisposable
@@ -603,9 +603,9 @@ namespace MailClient.Tests
 
             protected override void WndProc(ref Message m)
             {
-                if (m.Msg == 0x100 || m.Msg == 0x101 || (m.Msg >= 0x300 && m.Msg <= 0x302))
+                if (m.Msg == (int)WinApi.WM.KEYDOWN || m.Msg == (int)WinApi.WM.KEYUP || (m.Msg >= (int)WinApi.WM.CUT && m.Msg <= (int)WinApi.WM.PASTE))
                     Messages.Add(m.Msg + " " + m.WParam);
-                if (m.Msg == 0x302)
+                if (m.Msg == (int)WinApi.WM.PASTE)
                     Frame.Paste();
                 base.WndProc(ref m);
             }

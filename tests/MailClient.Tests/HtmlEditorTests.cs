@@ -41,7 +41,7 @@ namespace MailClient.Tests
 
             public bool Key(Keys keys)
             {
-                var msg = Message.Create(Handle, 0x100, IntPtr.Zero, IntPtr.Zero);
+                var msg = Message.Create(Handle, (int)WinApi.WM.KEYDOWN, IntPtr.Zero, IntPtr.Zero);
                 return ProcessCmdKey(ref msg, keys);
             }
 
@@ -243,7 +243,7 @@ namespace MailClient.Tests
         {
             var driver = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetField("driver", Private).GetValue(null);
             var keyboard = driver.GetType().GetField("Keyboard", Private).GetValue(driver);
-            ((byte[])keyboard.GetType().GetField("key_state_table", Private).GetValue(keyboard))[0x11] = (byte)(modifier == Keys.Control ? 0x80 : 0);
+            ((byte[])keyboard.GetType().GetField("key_state_table", Private).GetValue(keyboard))[(int)Keys.ControlKey] = (byte)(modifier == Keys.Control ? 0x80 : 0);
         }
 
         string TooltipText()
@@ -447,13 +447,13 @@ namespace MailClient.Tests
             Mark();
             void Send(uint message) => WinApi.Win32.SendMessage(editor.Handle, message, IntPtr.Zero, IntPtr.Zero);
             Plan("<b>x</b>", "x");
-            Send(0x0300);
+            Send((uint)WinApi.WM.CUT);
             WaitFor(() => Clipboard.GetText() == "x");
             Plan("<b>y</b>", "y");
-            Send(0x0301);
+            Send((uint)WinApi.WM.COPY);
             WaitFor(() => Clipboard.GetText() == "y");
             modes.Enqueue(PasteMode.Cancel);
-            Send(0x0302);
+            Send((uint)WinApi.WM.PASTE);
             Send(0x0404);
             Pump();
             Assert.Empty(modes);
@@ -858,7 +858,7 @@ namespace MailClient.Tests
             var combos = All<ComboBoxWithDataGrid>(form).ToList();
             var code = All<ControlTextBox>(form).Single();
             var grid = All<ControlInsertSymbol>(form).Single();
-            void Right() => WinApi.Win32.SendMessage(grid.Handle, 0x0100, (IntPtr)Keys.Right, IntPtr.Zero);
+            void Right() => WinApi.Win32.SendMessage(grid.Handle, (uint)WinApi.WM.KEYDOWN, (IntPtr)Keys.Right, IntPtr.Zero);
             Assert.Equal(FontFamily.Families.Length, combos[0].Items.Count);
             Assert.Equal(sans, combos[0].Text);
             Assert.Equal(new[] { "Unicode (hex)", "ASCII (decimal)" }, combos[1].Items.Cast<string>());

@@ -9,7 +9,7 @@ using Xunit;
 namespace MailClient.Tests
 {
     /// <summary>
-    /// The start of part 015: the program runs as its own process (it ends with libc's exit), and is
+    /// The start of MailClient.App: the program runs as its own process (it ends with libc's exit), and is
     /// closed the way a window manager closes a window, with WM_DELETE_WINDOW.
     /// </summary>
     public class StartTests
